@@ -1,0 +1,9 @@
+namespace Syrofen.Water.EnergyAggregation.Calculations
+{
+    public enum EAComputeType
+    {
+        None,
+        Energy,
+        HydraulicsAndEnergy
+    }
+}
