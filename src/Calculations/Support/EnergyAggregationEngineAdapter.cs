@@ -57,7 +57,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
 
                     // EPANET final results must be available
                     int computeType = (int)eaScenarios.Field("ComputeType").GetValue(eaScenarioIndex);
-                    if (computeType == (int)ComputeType.Run)
+                    if (computeType == (int)EAComputeType.HydraulicsAndEnergy)
                     {
                         epanetScenarioCollection.Add(domainDataSet.ScenarioManager.Element(scenarioID));
                     }
@@ -91,7 +91,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
 
                     // EnergyCost results must be available
                     int computeType = (int)eaScenarios.Field("ComputeType").GetValue(eaScenarioIndex);
-                    if (computeType != (int)ComputeType.UseExisting)
+                    if (computeType != (int)EAComputeType.None)
                     {
                         energyCostScenarioCollection.Add(domainDataSet.ScenarioManager.Element(scenarioID));
                     }
