@@ -95,6 +95,10 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Engine
                 AddPeakDemandCharge(identifier, peakChargePerkW, 0, peakChargeEnd);
                 peakChargeEnd += 86400;
             }
+            else if (peakChargeEnd <= 0)
+            {
+                peakChargeEnd += 86400;
+            }
 
             int start = peakChargeStart;
             int end = peakChargeEnd;
