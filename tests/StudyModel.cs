@@ -13,7 +13,7 @@ using Xunit;
 namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
 {
     /// <summary>A study in the host's stand-in, run through the engine as the host runs it. Scenarios are 24 hours in hourly steps.</summary>
-    internal class StudyModel
+    public class StudyModel
     {
         public static readonly DateTime Midnight = new DateTime(2026, 1, 1);
 
@@ -38,11 +38,11 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
             return model;
         }
 
-        public int Scenario(string label, double percent, bool useForPeak = true, EAComputeType computeType = EAComputeType.None, bool hasResults = true, DateTime? analysisStart = null, TimeAnalysisType timeAnalysisType = TimeAnalysisType.Extended)
+        public int Scenario(string label, double percent, bool useForPeak = true, EAComputeType computeType = EAComputeType.None, bool hasResults = true, DateTime? analysisStart = null, TimeAnalysisType timeAnalysisType = TimeAnalysisType.Extended, bool include = true)
         {
             double[] hourlySteps = Enumerable.Range(0, 25).Select(hour => hour * 3600.0).ToArray();
             int id = Host.AddScenario(label, analysisStart ?? Midnight, Midnight, hourlySteps, hasResults, hasResults, timeAnalysisType);
-            Scenarios.Row(id, true, useForPeak, percent, (int)computeType);
+            Scenarios.Row(id, include, useForPeak, percent, (int)computeType);
             m_scenarioIDs.Add(id);
             return id;
         }
