@@ -150,7 +150,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
         {
             StudyModel model = new StudyModel();
             model.Scenario("Day", 100);
-            FieldCollection windows = new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge")
+            FieldCollection windows = StudyModel.SimulationTimeWindows()
                 .Row(0.0, 43200.0, 2.0)
                 .Row(43200.0, 86400.0, 4.0);
             model.Meter(AdvancedPeakPricing(model, PeakChargeType.SimulationTimeFromStart, ("SimulationTimePeakCharges", windows)), model.Pump((scenario, hour) => 100 + hour));
@@ -163,7 +163,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
         {
             StudyModel model = new StudyModel();
             model.Scenario("Day", 100);
-            FieldCollection windows = new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge")
+            FieldCollection windows = StudyModel.SimulationTimeWindows()
                 .Row(0.0, 50000.0, 1.0)
                 .Row(40000.0, 86400.0, 1.0);
             model.Meter(AdvancedPeakPricing(model, PeakChargeType.SimulationTimeFromStart, ("SimulationTimePeakCharges", windows)), model.Pump((scenario, hour) => 100));

@@ -38,9 +38,9 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
         {
             { 67012, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), model.Pump((scenario, hour) => 100, ("EnergyCost_EnergyPricingID", model.ConstantPrice(0.2))))) },
             { 67009, () => Changed(StudyModel.OnePump(), model => model.OtherCosts.Row("Rebate", -5.0, 1)) },
-            { 67035, () => SimulationTimeWindows(new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge")) },
-            { 67034, () => SimulationTimeWindows(new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge").Row(7200.0, 3600.0, 1.0)) },
-            { 67033, () => SimulationTimeWindows(new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge").Row(0.0, 90000.0, 1.0)) },
+            { 67035, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows()) },
+            { 67034, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows().Row(7200.0, 3600.0, 1.0)) },
+            { 67033, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows().Row(0.0, 90000.0, 1.0)) },
         };
 
         [Theory]

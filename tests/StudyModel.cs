@@ -85,6 +85,12 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
                 ("Pattern_IsStepwise", stepwise), ("Pattern_IsPeriodic", periodic), ("PatternCurve", curve));
         }
 
+        /// <summary>An empty collection of simulation-time peak charge windows (start s, end s, charge a kW).</summary>
+        public static FieldCollection SimulationTimeWindows()
+        {
+            return new FieldCollection("SimulationTimePeakCharges_StartTimeFromStart", "SimulationTimePeakCharges_EndTimeFromStart", "SimulationTimePeakCharges_PeakDemandCharge");
+        }
+
         /// <summary>A power meter labelled PM-n, included in the study, with pumps and non-pumping loads (label, base kW, pattern id or null).</summary>
         public int Meter(object pricingID, int pump, params (string Label, double BasePower, object PatternID)[] loads)
         {
