@@ -87,6 +87,19 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
             Assert.Equal(8 * 110 * 0.05 + 4 * 110 * 0.2 + 8 * 130 * 0.2 + 4 * 130 * 0.05, figures["Day | PM-1 | energy cost per day"], 6);
         }
 
+        [Fact]
+        public void PatternPrice_PricesEachScenarioByTheClockFromItsOwnAnalysisStart()
+        {
+            StudyModel model = new StudyModel();
+            model.Scenario("Winter", 50, analysisStart: StudyModel.Midnight.AddHours(6));
+            model.Scenario("Summer", 50);
+            int price = model.Pattern(true, true, StudyModel.Midnight, 0.05, (8, 0.20), (20, 0.05), (24, 0.05));
+            model.Meter(model.Pricing(TariffType.Pattern, ("EnergyPricing_EnergyPricePatternID", price)), model.Pump((scenario, hour) => hour < 12 ? 100 : 50));
+
+            // Winter from 06:00: 100 kW 06:00-18:00 (2 h at 0.05, 10 h at 0.20), 50 kW 18:00-06:00 (2 h at 0.20, 10 h at 0.05).
+            Assert.Equal(100 * (2 * 0.05 + 10 * 0.20) + 50 * (2 * 0.20 + 10 * 0.05), model.Run()["Winter | PM-1 | energy cost per day"], 6);
+        }
+
         [Theory]
         [InlineData(1, 720 * 0.10)]
         [InlineData(2, 1000 * 0.10 + 440 * 0.08)]

@@ -198,6 +198,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support {
           switch (tariffType) {
             case TariffType.Constant:
             case TariffType.Pattern:
+              NumericalEngineInput.SetActiveScenario(scenarioPowerMeter.EnergyManagementScenario.ElementID, null);
               IdahoPattern energyPricingPattern = EnergyPricePatternCalculator.GetIdahoPattern(energyPricingID);
               AddPatternToValidationList(energyPricingID, energyPricingPattern);
 
