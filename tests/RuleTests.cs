@@ -15,6 +15,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
             { 67005, () => Changed(StudyModel.OnePump(), model => model.NumberOfPeriods = 0) },
             { 67004, () => Changed(new StudyModel(), model => model.Scenario("Day", 100, include: false)) },
             { 67006, () => Changed(new StudyModel(), model => model.Scenario("Day", 100, timeAnalysisType: TimeAnalysisType.SteadyState)) },
+            { 67001, () => Changed(StudyModel.OnePump(), model => model.Scenarios.Row(999, true, true, 0.0, (int)EAComputeType.Energy)) },
             { 67003, () => Changed(new StudyModel(), model => model.Scenario("Day", 100)) },
             { 67011, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), new object[0])) },
             { 67015, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), new object[0], ("Lights", 0.0, null))) },
@@ -37,6 +38,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
         public static TheoryData<int, Func<StudyModel>> LoaderWarnings = new TheoryData<int, Func<StudyModel>>
         {
             { 67012, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), model.Pump((scenario, hour) => 100, ("EnergyCost_EnergyPricingID", model.ConstantPrice(0.2))))) },
+            { 67020, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), new object[] { null, model.Pump((scenario, hour) => 100) })) },
             { 67009, () => Changed(StudyModel.OnePump(), model => model.OtherCosts.Row("Rebate", -5.0, 1)) },
             { 67035, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows()) },
             { 67034, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows().Row(7200.0, 3600.0, 1.0)) },

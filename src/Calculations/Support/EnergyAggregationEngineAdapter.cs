@@ -45,6 +45,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
                     if (!domainDataSet.Exists(scenarioID))
                     {
                         ValidationError(energyAggregationStudyID, MessageKeys.EnergyAggregation_Validate_InvalidScenario_Error, 67001); // scenario no longer exists in project
+                        continue;
                     }
 
                     // Time Analysis Type
@@ -88,6 +89,10 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
                 if ((bool)eaScenarios.Field("EAScenarios_IncludeInCostCalc").GetValue(eaScenarioIndex))
                 {
                     int scenarioID = (int)eaScenarios.Field("EAScenarios_ScenarioID").GetValue(eaScenarioIndex);
+                    if (!domainDataSet.Exists(scenarioID))
+                    {
+                        continue;
+                    }
 
                     // EnergyCost results must be available
                     int computeType = (int)eaScenarios.Field("ComputeType").GetValue(eaScenarioIndex);

@@ -116,13 +116,12 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Engine
 
         public void SaveResults()
         {
-            if (Directory.Exists(Path.GetDirectoryName(ResultsFileName)) == false)
+            if (Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(ResultsFileName))) == false)
                 return;
             BinaryWriter binaryWriter = null;
+            string tempFileName = Path.GetTempFileName();
             try
             {
-                string tempFileName = Path.GetTempFileName();
-
                 binaryWriter = new BinaryWriter(new FileStream(tempFileName, FileMode.OpenOrCreate));
 
                 SaveResultsFileHeader(binaryWriter);
@@ -136,12 +135,12 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Engine
                 binaryWriter = null;
 
                 System.IO.File.Copy(tempFileName, ResultsFileName, true);
-                System.IO.File.Delete(tempFileName);       
             }
             finally
             {
                 if (binaryWriter != null)
                     binaryWriter.Close();
+                System.IO.File.Delete(tempFileName);
             }
         }
 

@@ -32,6 +32,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support {
       ValidationErrorUserNotifications.Clear();
       ValidationWarningUserNotifications.Clear();
       ValidatedEnergyAssignments.Clear();
+      PatternValidationList.Clear();
       m_advancedPeakSchemaMissing = false;
 
       m_energyAggregationStudyID = energyAggregationStudyID;
@@ -235,7 +236,11 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support {
       ICollectionFieldListManager pumpingEnergyElements = GetCollection("PowerMeter", "EnergyElementsCollection", powerMeterID);
 
       for (int pumpingEnergyElementsIndex = 0; pumpingEnergyElementsIndex < pumpingEnergyElements.Count; ++pumpingEnergyElementsIndex) {
-        int pumpID = (int)GetValueFromCollection(pumpingEnergyElements, "EnergyElementsCollection_PumpID", pumpingEnergyElementsIndex);
+        object pumpIDObject = GetValueFromCollection(pumpingEnergyElements, "EnergyElementsCollection_PumpID", pumpingEnergyElementsIndex);
+        if (!IsValidElement(pumpIDObject, ModelingElementType.DomainElement)) {
+          continue; // already warned of in LoadPowerMeters
+        }
+        int pumpID = (int)pumpIDObject;
 
         string costTypeElementName = string.Empty;
         int domainElementTypeID = NumericalEngineInput.GetDomainElementTypeID(pumpID);
