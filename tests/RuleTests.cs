@@ -38,7 +38,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Tests
         public static TheoryData<int, Func<StudyModel>> LoaderWarnings = new TheoryData<int, Func<StudyModel>>
         {
             { 67012, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), model.Pump((scenario, hour) => 100, ("EnergyCost_EnergyPricingID", model.ConstantPrice(0.2))))) },
-            { 67020, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), new object[] { null, model.Pump((scenario, hour) => 100) })) },
+            { 67021, () => OneMeter(model => model.Meter(model.ConstantPrice(0.1), new object[] { null, model.Pump((scenario, hour) => 100) })) },
             { 67009, () => Changed(StudyModel.OnePump(), model => model.OtherCosts.Row("Rebate", -5.0, 1)) },
             { 67035, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows()) },
             { 67034, () => SimulationTimeWindows(StudyModel.SimulationTimeWindows().Row(7200.0, 3600.0, 1.0)) },

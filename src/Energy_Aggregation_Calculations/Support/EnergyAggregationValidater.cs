@@ -154,7 +154,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
             {
                 if (warningOnly)
                 {
-                    ValidationWarning(ownerElementID, invalidMessageKey, invalidMessageKeyMapId);
+                    ValidationWarning(ownerElementID, undefinedMessageKey, undefinedMessageKeyMapId);
                 }
                 else
                 {
