@@ -53,7 +53,7 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support
 
     private HmIDCollection GetActiveScenarioIDs()
     {
-      var energyAggregationScenariosFieldListManager = DomainDataSet.SupportElementManager(204).SupportElementField("EAScenarios").GetValue(EnergyAggregationStudyID) as ICollectionFieldListManager;
+      var energyAggregationScenariosFieldListManager = DomainDataSet.SupportElementManager((int)StudyType.EnergyAggregation).SupportElementField("EAScenarios").GetValue(EnergyAggregationStudyID) as ICollectionFieldListManager;
 
       var scenarioIDField = energyAggregationScenariosFieldListManager.Field("EAScenarios_ScenarioID");
       var includeInCostCalcField = energyAggregationScenariosFieldListManager.Field("EAScenarios_IncludeInCostCalc");
