@@ -375,11 +375,6 @@ namespace Syrofen.Water.EnergyAggregation.Calculations.Support {
 
 
     void LoadSimulationTimePeakCharges(int energyPricingID, EnergyManagementTariffBase energyManagementTariff, ScenarioPowerMeter scenarioPowerMeter) {
-      int peakEnergyManagementScenarioStartTime = scenarioPowerMeter.EnergyManagementScenario.Times[0];
-      int peakEnergyManagementScenarioEndTime = scenarioPowerMeter.EnergyManagementScenario.Times[scenarioPowerMeter.EnergyManagementScenario.Times.Length - 1];
-      int peakEnergyManagementScenarioDuration = peakEnergyManagementScenarioEndTime - peakEnergyManagementScenarioStartTime;
-      int peakEnergyManagementScenarioAnalysisStart = scenarioPowerMeter.EnergyManagementScenario.AnalysisStartTime;
-
       ICollectionFieldListManager simulationTimePeakCharges = GetCollection("EnergyPricing", "SimulationTimePeakCharges", energyPricingID);
       if (simulationTimePeakCharges.Count == 0) {
         ValidationWarning(energyPricingID, MessageKeys.EnergyAggregationEngine_MissingPeakCharges, 67035);
